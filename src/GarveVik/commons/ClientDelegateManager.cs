@@ -82,15 +82,19 @@ namespace GarveVik.commons
             return delegateList.Contains(del);
         }
 
-        public void Execute(object[] parameters)
+        public void Execute(params object[] parameters)
         {
             ExecuteT<DelegateRunner>(parameters);
             Log4NetHelper.LogInstance.DebugFormat("Executed Single Delegate  {0}:{1}:{2}", parameters.ToString(), ProxyUtil.GetCallingApp(), delegateList.Count);
         }
 
-        public void ExecuteT<T>(object[] parameters) where T : DelegateRunner, new()
+        public void ExecuteT<T>(params object[] parameters) where T : DelegateRunner, new()
         {
-            foreach (var del in delegateList)
+            // A runner may remove its delegate while this loop runs, so walk a copy.
+            Delegate[] delegates;
+            lock (lockList)
+                delegates = delegateList.ToArray();
+            foreach (var del in delegates)
             {
                 var delegateRunner = new T();
                 delegateRunner.delegateManager = this;

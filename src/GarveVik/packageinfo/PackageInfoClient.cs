@@ -9,14 +9,14 @@
  * which Disconnect stops.
  */
 using System;
-using TradeStationAgentCommon.serviceinterfaces;
+using QuanoNiaCommon.serviceinterfaces;
 using System.ServiceModel;
 
 using log4net;
 
-using TradeStationAgentCommon;
+using QuanoNiaCommon;
 using GarveVik.commons;
-using TradeStationNetworkLibrary;
+using QuadaRoNetworkLibrary;
 
 
 namespace GarveVik.packageinfo
@@ -337,7 +337,7 @@ namespace GarveVik.packageinfo
             get
             {
                 if (_Logger == null)
-                    _Logger = com.tradestation.commons.Log4NetHelper.getLogInstance(typeof(PackageInfoClient));
+                    _Logger = com.quadaro.commons.Log4NetHelper.getLogInstance(typeof(PackageInfoClient));
 
                 return _Logger;
             }

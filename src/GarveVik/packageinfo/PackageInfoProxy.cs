@@ -6,8 +6,8 @@
 using System;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
-using TradeStationAgentCommon.serviceinterfaces;
-using TradeStationNetworkLibrary;
+using QuanoNiaCommon.serviceinterfaces;
+using QuadaRoNetworkLibrary;
 
 namespace GarveVik.packageinfo
 {

@@ -20,7 +20,7 @@ namespace GarveVik.packageinfo
             {
                 if (_Logger == null)
                 {
-                    _Logger = com.tradestation.commons.Log4NetHelper.getLogInstance(this.GetType());
+                    _Logger = com.quadaro.commons.Log4NetHelper.getLogInstance(this.GetType());
                 }
                 return _Logger;
             }
@@ -52,7 +52,7 @@ namespace GarveVik.packageinfo
                 ustream.Close();
                 // The block is freed in finally right after the call, so subscribers must read the
                 // stream during the call and must not keep it.
-                TradeStationNetworkLibrary.GeneralUtils.CreateStreamOnHGlobal(buffer, false, out iStream);
+                QuadaRoNetworkLibrary.GeneralUtils.CreateStreamOnHGlobal(buffer, false, out iStream);
 
                 try
                 {

@@ -65,7 +65,7 @@ namespace QuanoNia.Client
             Status = servVersion.Status;
             StatusID = servVersion.StatusID;
             Expiration = servVersion.Expiration;
-            IsFreeTrial = servVersion.Association == AssociationType.Biotronic;
+            IsFreeTrial = servVersion.Association == AssociationType.FreeTrial;
             FreeTrialEndDate = servVersion.TrialFinalization;
 
             foreach (var comp in servVersion.Components)

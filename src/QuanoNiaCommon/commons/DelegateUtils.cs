@@ -1,0 +1,7 @@
+namespace com.quadaro.commons
+{
+    public static class DelegateUtils
+    {
+        public delegate void NoParameter();
+    }
+}
