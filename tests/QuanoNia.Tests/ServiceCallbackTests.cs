@@ -1,0 +1,51 @@
+using System;
+using System.Collections.Concurrent;
+using GarveVik.items;
+using GarveVik.packageinfo;
+using Xunit;
+
+namespace QuanoNia.Tests
+{
+    /// <summary>
+    /// Calls the callback clients as the agent service would and reads what the clients' events
+    /// hand their subscribers.
+    /// </summary>
+    public class ServiceCallbackTests
+    {
+        static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
+
+        [Fact]
+        public void ExpireAllItemsReachesOnExpiredItems()
+        {
+            var expired = new BlockingCollection<bool>();
+            ItemCallbackClient.delExpireAllItems subscriber = () => expired.Add(true);
+            ItemClient.Instance.OnExpiredItems += subscriber;
+
+            new ItemCallbackClient().ExpireAllItems();
+
+            Assert.True(expired.TryTake(out _, Wait));
+            ItemClient.Instance.OnExpiredItems -= subscriber;
+        }
+
+        [Fact]
+        public void PackageInfoRequestAndErrorReachTheirSubscribers()
+        {
+            var requests = new BlockingCollection<string>();
+            var errors = new BlockingCollection<string>();
+            PackageInfoCallbackClient.delRequestInfo onRequest = requests.Add;
+            PackageInfoCallbackClient.delReceivedError onError = (id, text) => errors.Add(id + ":" + text);
+            PackageInfoClient.Instance.OnRequestInfo += onRequest;
+            PackageInfoClient.Instance.OnReceivedError += onError;
+            var callback = new PackageInfoCallbackClient();
+
+            callback.RequestInfo("package-17");
+            callback.ReceivedError("package-18", "not found");
+
+            string request, error;
+            Assert.True(requests.TryTake(out request, Wait));
+            Assert.Equal("package-17", request);
+            Assert.True(errors.TryTake(out error, Wait));
+            Assert.Equal("package-18:not found", error);
+        }
+    }
+}
