@@ -545,6 +545,8 @@ namespace GarveVik.applications
 
         internal void _OnLaunchTradingApp(string[] appComponentsXml)
         {
+            if (LaunchTradingAppEnabled)
+                TradingAppLaunched.Execute(new object[] { appComponentsXml });
         }
     }
 }

@@ -397,6 +397,7 @@ namespace QuanoNia.Client
                     if (!initialized)
                     {
                         ApplicationClient.Instance.OnSessionChanged += Instance_OnSessionChanged;
+                        ApplicationClient.Instance.OnFeedStatusChanged += Instance_OnFeedStatusChanged;
                         PackageInfoClient.Instance.OnReceivedInfo += Instance_OnReceivedInfo;
                         PackageInfoClient.Instance.OnReceivedError += Instance_OnReceivedError;
                         ApplicationClient.Instance.OnSubscriptionsProcessed += Instance_OnSubscriptionsProcessed;
@@ -503,7 +504,7 @@ namespace QuanoNia.Client
        
         public string Status
         {
-            get { throw new NotImplementedException(); }
+            get { return ApplicationClient.Instance.getStatus(); }
         }
 
         
@@ -550,10 +551,14 @@ namespace QuanoNia.Client
                     ApplicationClient.Instance.LaunchTradingAppEnabled = true;  //all containers need to enable LaunchTradingApp
                                         
                     Logger.DebugFormat("Load Session {0}:{1}", id, ProxyUtil.GetCallingApp());                    
+                    if (m_SessionLoadCompletedHandler != null)
+                        m_SessionLoadCompletedHandler();
                 }
                 catch (Exception ex)
                 {
                     Logger.DebugFormat(ex.Message);
+                    if (m_SessionErrorHandler != null)
+                        m_SessionErrorHandler(ex.Message);
                 }
             }
         }
