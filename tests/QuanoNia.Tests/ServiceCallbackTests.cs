@@ -10,6 +10,7 @@ namespace QuanoNia.Tests
     /// Calls the callback clients as the agent service would and reads what the clients' events
     /// hand their subscribers.
     /// </summary>
+    [Collection("Agent service")]
     public class ServiceCallbackTests
     {
         static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);

@@ -18,6 +18,7 @@ namespace QuanoNia.Tests
     /// ItemClient is one per process, so every event reaches every Session made so far: each test
     /// waits for its own item's name.
     /// </summary>
+    [Collection("Agent service")]
     public class SessionTests
     {
         static readonly TimeSpan Wait = TimeSpan.FromSeconds(10);
