@@ -16,7 +16,7 @@ namespace QuanoNia.Tests
         {
             foreach (var agent in agents)
             {
-                Process.GetProcessById(agent.Id).Kill();
+                agent.Kill();
                 agent.WaitForExit();
             }
         }
