@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using GarveVik.items;
 using GarveVik.packageinfo;
+using QuadaRoNetworkLibrary;
 using Xunit;
 
 namespace QuanoNia.Tests
@@ -22,6 +23,12 @@ namespace QuanoNia.Tests
             ItemCallbackClient.delExpireAllItems subscriber = () => expired.Add(true);
             ItemClient.Instance.OnExpiredItems += subscriber;
 
+            new ItemCallbackClient().ExpireAllItems();
+
+            Assert.True(expired.TryTake(out _, Wait));
+
+            // A reconnect that fails keeps the client, and with it its subscribers.
+            Assert.Throws<CriticalException>(() => ItemClient.Instance.getCurrentItems());
             new ItemCallbackClient().ExpireAllItems();
 
             Assert.True(expired.TryTake(out _, Wait));
@@ -47,6 +54,12 @@ namespace QuanoNia.Tests
             Assert.Equal("package-17", request);
             Assert.True(errors.TryTake(out error, Wait));
             Assert.Equal("package-18:not found", error);
+
+            // A reconnect that fails keeps the client and its subscribers.
+            Assert.Throws<CriticalException>(() => PackageInfoClient.Instance.IsWaitingForRequest());
+            callback.RequestInfo("package-19");
+            Assert.True(requests.TryTake(out request, Wait));
+            Assert.Equal("package-19", request);
         }
     }
 }

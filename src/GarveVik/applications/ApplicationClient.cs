@@ -135,7 +135,6 @@ namespace GarveVik.applications
 
                 if (!connected)
                 {
-                    m_Instance = null;
                     Logger.Error("Service could not be initialized");
                     m_proxy = null;
                 }

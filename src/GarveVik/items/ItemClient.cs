@@ -251,7 +251,6 @@ namespace GarveVik.items
 
                 if (!success)
                 {
-                    m_Instance = null;
                     Log4NetHelper.LogInstance.Error("Service could not be initialized");
                     m_proxy = null;
                 }

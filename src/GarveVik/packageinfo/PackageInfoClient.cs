@@ -196,11 +196,10 @@ namespace GarveVik.packageinfo
                     }
                 }
 
-                // After 5 failures both the channel and the cached instance are dropped, so the
-                // proxy getter sees null and the next Instance read builds a new client.
+                // After 5 failures the channel is dropped and the instance, with its subscribers,
+                // is kept, so the proxy getter sees null and connects again on the next call.
                 if (!initialized)
                 {
-                    m_Instance = null;
                     Logger.Error("Service could not be initialized");
                     m_proxy = null;
                 }
