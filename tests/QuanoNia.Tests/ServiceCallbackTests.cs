@@ -55,11 +55,13 @@ namespace QuanoNia.Tests
             Assert.True(errors.TryTake(out error, Wait));
             Assert.Equal("package-18:not found", error);
 
-            // A reconnect that fails keeps the client and its subscribers.
+            // A reconnect that fails keeps the client and its subscribers; Disconnect then finds
+            // no channel to close. No other test uses PackageInfoClient, whose events stay stopped.
             Assert.Throws<CriticalException>(() => PackageInfoClient.Instance.IsWaitingForRequest());
             callback.RequestInfo("package-19");
             Assert.True(requests.TryTake(out request, Wait));
             Assert.Equal("package-19", request);
+            PackageInfoClient.Disconnect();
         }
     }
 }

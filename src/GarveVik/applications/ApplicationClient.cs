@@ -496,7 +496,8 @@ namespace GarveVik.applications
                 if (m_Instance != null)
                 {
                     m_Instance.active = false;
-                    m_Instance.m_proxy.Close();
+                    if (m_Instance.m_proxy != null)
+                        m_Instance.m_proxy.Close();
 
                     m_Instance.TradingAppLaunched.Stop();
                     m_Instance.feedStatusChanged.Stop();

@@ -275,7 +275,8 @@ namespace GarveVik.packageinfo
                 if (m_Instance != null)
                 {
                     m_Instance.active = false;
-                    m_Instance.m_proxy.Close();
+                    if (m_Instance.m_proxy != null)
+                        m_Instance.m_proxy.Close();
                     m_Instance.receivedErrors.Stop();
                     m_Instance.receivedInfos.Stop();
                     m_Instance.requestInfos.Stop();
