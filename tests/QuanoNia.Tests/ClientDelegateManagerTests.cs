@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Threading;
 using GarveVik.commons;
 using Xunit;
@@ -26,6 +27,25 @@ namespace QuanoNia.Tests
             WaitUntil(() => !manager.Contains(subscriber));
             Assert.False(manager.Contains(subscriber));
             Assert.Equal(3, calls);
+        }
+
+        [Fact]
+        public void SubscribersAddedWhileDispatchingDoNotBreakIt()
+        {
+            var manager = new ClientDelegateManager();
+            var called = new ConcurrentDictionary<int, bool>();
+            Action<int> add = number => manager.addDelegate(new Action(() => called[number] = true));
+            for (int i = 0; i < 1000; i++)
+                add(i);
+            var adder = new Thread(() => { for (int i = 1000; i < 2000; i++) add(i); });
+
+            adder.Start();
+            manager.Execute();
+            adder.Join();
+
+            WaitUntil(() => called.Count >= 1000);
+            for (int i = 0; i < 1000; i++)
+                Assert.True(called.ContainsKey(i));
         }
 
         [Fact]

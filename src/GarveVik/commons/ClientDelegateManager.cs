@@ -79,7 +79,10 @@ namespace GarveVik.commons
 
         public bool Contains(Delegate del)
         {
-            return delegateList.Contains(del);
+            lock (lockList)
+            {
+                return delegateList.Contains(del);
+            }
         }
 
         public void Execute(params object[] parameters)
