@@ -191,6 +191,10 @@ namespace GarveVik.applications
                         {
                             m_proxy.Close();
                         }
+                        else
+                        {
+                            m_proxy.Abort();
+                        }
                     }
 
                     ConnectionManager.ConnectToService();

@@ -289,6 +289,10 @@ namespace GarveVik.items
                     {
                         m_proxy.Close();
                     }
+                    else
+                    {
+                        m_proxy.Abort();
+                    }
 
                 }
 

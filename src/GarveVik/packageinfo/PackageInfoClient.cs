@@ -370,7 +370,7 @@ namespace GarveVik.packageinfo
                             }
 
                         }
-                        // Handlers are detached from the old channel first, so closing it cannot
+                        // Handlers are detached from the old channel first, so ending it cannot
                         // run InnerDuplexChannel_Closed and start a second reconnection.
                         if (m_proxy != null && m_proxy.InnerDuplexChannel != null)
                         {
@@ -381,6 +381,8 @@ namespace GarveVik.packageinfo
                             if (m_proxy.State == CommunicationState.Opening ||
                                m_proxy.State == CommunicationState.Opened)
                                 m_proxy.Close();
+                            else
+                                m_proxy.Abort();
 
                         }
 
