@@ -556,7 +556,7 @@ namespace QuanoNia.Client
                 }
                 catch (Exception ex)
                 {
-                    Logger.DebugFormat(ex.Message);
+                    Logger.Error(ex.Message, ex);
                     if (m_SessionErrorHandler != null)
                         m_SessionErrorHandler(ex.Message);
                 }
