@@ -36,27 +36,27 @@ namespace QuanoNia.Client
         {
             add
             {
-                ItemDelegate itemDelegate;
-                ItemDelegate itemDelegate2 = itemRemoved;
+                ItemDelegate saveHandler;
+                ItemDelegate originalValue = itemRemoved;
                 do
                 {
-                    itemDelegate = itemDelegate2;
-                    ItemDelegate value2 = (ItemDelegate) Delegate.Combine(itemDelegate, value);
-                    itemDelegate2 = System.Threading.Interlocked.CompareExchange(ref itemRemoved, value2, itemDelegate);
+                    saveHandler = originalValue;
+                    ItemDelegate newValue = (ItemDelegate) Delegate.Combine(saveHandler, value);
+                    originalValue = System.Threading.Interlocked.CompareExchange(ref itemRemoved, newValue, saveHandler);
                 }
-                while (itemDelegate2 != itemDelegate);
+                while (originalValue != saveHandler);
             }
             remove
             {
-                ItemDelegate itemDelegate;
-                ItemDelegate itemDelegate2 = itemRemoved;
+                ItemDelegate saveHandler;
+                ItemDelegate originalValue = itemRemoved;
                 do
                 {
-                    itemDelegate = itemDelegate2;
-                    ItemDelegate value2 = (ItemDelegate)Delegate.Remove(itemDelegate, value);
-                    itemDelegate2 = System.Threading.Interlocked.CompareExchange(ref itemRemoved, value2, itemDelegate);
+                    saveHandler = originalValue;
+                    ItemDelegate newValue = (ItemDelegate)Delegate.Remove(saveHandler, value);
+                    originalValue = System.Threading.Interlocked.CompareExchange(ref itemRemoved, newValue, saveHandler);
                 }
-                while (itemDelegate2 != itemDelegate);
+                while (originalValue != saveHandler);
             }
         }
 
@@ -68,27 +68,27 @@ namespace QuanoNia.Client
         {
             add
             {
-                ItemDelegate itemDelegate;
-                ItemDelegate itemDelegate2 = itemAdded;
+                ItemDelegate saveHandler;
+                ItemDelegate originalValue = itemAdded;
                 do
                 {
-                    itemDelegate = itemDelegate2;
-                    ItemDelegate value2 = (ItemDelegate)Delegate.Combine(itemDelegate, value);
-                    itemDelegate2 = System.Threading.Interlocked.CompareExchange(ref itemAdded, value2, itemDelegate);
+                    saveHandler = originalValue;
+                    ItemDelegate newValue = (ItemDelegate)Delegate.Combine(saveHandler, value);
+                    originalValue = System.Threading.Interlocked.CompareExchange(ref itemAdded, newValue, saveHandler);
                 }
-                while (itemDelegate2 != itemDelegate);
+                while (originalValue != saveHandler);
             }
             remove
             {
-                ItemDelegate itemDelegate;
-                ItemDelegate itemDelegate2 = itemAdded;
+                ItemDelegate saveHandler;
+                ItemDelegate originalValue = itemAdded;
                 do
                 {
-                    itemDelegate = itemDelegate2;
-                    ItemDelegate value2 = (ItemDelegate)Delegate.Remove(itemDelegate, value);
-                    itemDelegate2 = System.Threading.Interlocked.CompareExchange(ref itemAdded, value2, itemDelegate);
+                    saveHandler = originalValue;
+                    ItemDelegate newValue = (ItemDelegate)Delegate.Remove(saveHandler, value);
+                    originalValue = System.Threading.Interlocked.CompareExchange(ref itemAdded, newValue, saveHandler);
                 }
-                while (itemDelegate2 != itemDelegate);
+                while (originalValue != saveHandler);
             }
         }
 
@@ -100,27 +100,27 @@ namespace QuanoNia.Client
         {
             add
             {
-                ItemDelegate itemDelegate;
-                ItemDelegate itemDelegate2 = itemUpdated;
+                ItemDelegate saveHandler;
+                ItemDelegate originalValue = itemUpdated;
                 do
                 {
-                    itemDelegate = itemDelegate2;
-                    ItemDelegate value2 = (ItemDelegate)Delegate.Combine(itemDelegate, value);
-                    itemDelegate2 = System.Threading.Interlocked.CompareExchange(ref itemUpdated, value2, itemDelegate);
+                    saveHandler = originalValue;
+                    ItemDelegate newValue = (ItemDelegate)Delegate.Combine(saveHandler, value);
+                    originalValue = System.Threading.Interlocked.CompareExchange(ref itemUpdated, newValue, saveHandler);
                 }
-                while (itemDelegate2 != itemDelegate);
+                while (originalValue != saveHandler);
             }
             remove
             {
-                ItemDelegate itemDelegate;
-                ItemDelegate itemDelegate2 = itemUpdated;
+                ItemDelegate saveHandler;
+                ItemDelegate originalValue = itemUpdated;
                 do
                 {
-                    itemDelegate = itemDelegate2;
-                    ItemDelegate value2 = (ItemDelegate)Delegate.Remove(itemDelegate, value);
-                    itemDelegate2 = System.Threading.Interlocked.CompareExchange(ref itemUpdated, value2, itemDelegate);
+                    saveHandler = originalValue;
+                    ItemDelegate newValue = (ItemDelegate)Delegate.Remove(saveHandler, value);
+                    originalValue = System.Threading.Interlocked.CompareExchange(ref itemUpdated, newValue, saveHandler);
                 }
-                while (itemDelegate2 != itemDelegate);
+                while (originalValue != saveHandler);
             }
         }
 
@@ -133,27 +133,27 @@ namespace QuanoNia.Client
         {
             add
             {
-                Item.VersionDelegate versionDelegate;
-                Item.VersionDelegate versionDelegate2 = versionRemoved;
+                Item.VersionDelegate saveHandler;
+                Item.VersionDelegate originalValue = versionRemoved;
                 do
                 {
-                    versionDelegate = versionDelegate2;
-                    Item.VersionDelegate value2 = (Item.VersionDelegate)Delegate.Combine(versionDelegate, value);
-                    versionDelegate2 = System.Threading.Interlocked.CompareExchange(ref versionRemoved, value2, versionDelegate);
+                    saveHandler = originalValue;
+                    Item.VersionDelegate newValue = (Item.VersionDelegate)Delegate.Combine(saveHandler, value);
+                    originalValue = System.Threading.Interlocked.CompareExchange(ref versionRemoved, newValue, saveHandler);
                 }
-                while (versionDelegate2 != versionDelegate);
+                while (originalValue != saveHandler);
             }
             remove
             {
-                Item.VersionDelegate versionDelegate;
-                Item.VersionDelegate versionDelegate2 = versionRemoved;
+                Item.VersionDelegate saveHandler;
+                Item.VersionDelegate originalValue = versionRemoved;
                 do
                 {
-                    versionDelegate = versionDelegate2;
-                    Item.VersionDelegate value2 = (Item.VersionDelegate)Delegate.Remove(versionDelegate, value);
-                    versionDelegate2 = System.Threading.Interlocked.CompareExchange(ref versionRemoved, value2, versionDelegate);
+                    saveHandler = originalValue;
+                    Item.VersionDelegate newValue = (Item.VersionDelegate)Delegate.Remove(saveHandler, value);
+                    originalValue = System.Threading.Interlocked.CompareExchange(ref versionRemoved, newValue, saveHandler);
                 }
-                while (versionDelegate2 != versionDelegate);
+                while (originalValue != saveHandler);
             }
         }
 
@@ -166,27 +166,27 @@ namespace QuanoNia.Client
         {
             add
             {
-                Item.VersionDelegate versionDelegate;
-                Item.VersionDelegate versionDelegate2 = versionAdded;
+                Item.VersionDelegate saveHandler;
+                Item.VersionDelegate originalValue = versionAdded;
                 do
                 {
-                    versionDelegate = versionDelegate2;
-                    Item.VersionDelegate value2 = (Item.VersionDelegate)Delegate.Combine(versionDelegate, value);
-                    versionDelegate2 = System.Threading.Interlocked.CompareExchange(ref versionAdded, value2, versionDelegate);
+                    saveHandler = originalValue;
+                    Item.VersionDelegate newValue = (Item.VersionDelegate)Delegate.Combine(saveHandler, value);
+                    originalValue = System.Threading.Interlocked.CompareExchange(ref versionAdded, newValue, saveHandler);
                 }
-                while (versionDelegate2 != versionDelegate);
+                while (originalValue != saveHandler);
             }
             remove
             {
-                Item.VersionDelegate versionDelegate;
-                Item.VersionDelegate versionDelegate2 = versionAdded;
+                Item.VersionDelegate saveHandler;
+                Item.VersionDelegate originalValue = versionAdded;
                 do
                 {
-                    versionDelegate = versionDelegate2;
-                    Item.VersionDelegate value2 = (Item.VersionDelegate)Delegate.Remove(versionDelegate, value);
-                    versionDelegate2 = System.Threading.Interlocked.CompareExchange(ref versionAdded, value2, versionDelegate);
+                    saveHandler = originalValue;
+                    Item.VersionDelegate newValue = (Item.VersionDelegate)Delegate.Remove(saveHandler, value);
+                    originalValue = System.Threading.Interlocked.CompareExchange(ref versionAdded, newValue, saveHandler);
                 }
-                while (versionDelegate2 != versionDelegate);
+                while (originalValue != saveHandler);
             }
         }
 
@@ -199,27 +199,27 @@ namespace QuanoNia.Client
         {
             add
             {
-                Item.VersionDelegate versionDelegate;
-                Item.VersionDelegate versionDelegate2 = versionUpdated;
+                Item.VersionDelegate saveHandler;
+                Item.VersionDelegate originalValue = versionUpdated;
                 do
                 {
-                    versionDelegate = versionDelegate2;
-                    Item.VersionDelegate value2 = (Item.VersionDelegate)Delegate.Combine(versionDelegate, value);
-                    versionDelegate2 = System.Threading.Interlocked.CompareExchange(ref versionUpdated, value2, versionDelegate);
+                    saveHandler = originalValue;
+                    Item.VersionDelegate newValue = (Item.VersionDelegate)Delegate.Combine(saveHandler, value);
+                    originalValue = System.Threading.Interlocked.CompareExchange(ref versionUpdated, newValue, saveHandler);
                 }
-                while (versionDelegate2 != versionDelegate);
+                while (originalValue != saveHandler);
             }
             remove
             {
-                Item.VersionDelegate versionDelegate;
-                Item.VersionDelegate versionDelegate2 = versionUpdated;
+                Item.VersionDelegate saveHandler;
+                Item.VersionDelegate originalValue = versionUpdated;
                 do
                 {
-                    versionDelegate = versionDelegate2;
-                    Item.VersionDelegate value2 = (Item.VersionDelegate)Delegate.Remove(versionDelegate, value);
-                    versionDelegate2 = System.Threading.Interlocked.CompareExchange(ref versionUpdated, value2, versionDelegate);
+                    saveHandler = originalValue;
+                    Item.VersionDelegate newValue = (Item.VersionDelegate)Delegate.Remove(saveHandler, value);
+                    originalValue = System.Threading.Interlocked.CompareExchange(ref versionUpdated, newValue, saveHandler);
                 }
-                while (versionDelegate2 != versionDelegate);
+                while (originalValue != saveHandler);
             }
         }
 
@@ -232,27 +232,27 @@ namespace QuanoNia.Client
         {
             add
             {
-                Item.VersionDelegate versionDelegate;
-                Item.VersionDelegate versionDelegate2 = versionProductUpdating;
+                Item.VersionDelegate saveHandler;
+                Item.VersionDelegate originalValue = versionProductUpdating;
                 do
                 {
-                    versionDelegate = versionDelegate2;
-                    Item.VersionDelegate value2 = (Item.VersionDelegate)Delegate.Combine(versionDelegate, value);
-                    versionDelegate2 = System.Threading.Interlocked.CompareExchange(ref versionProductUpdating, value2, versionDelegate);
+                    saveHandler = originalValue;
+                    Item.VersionDelegate newValue = (Item.VersionDelegate)Delegate.Combine(saveHandler, value);
+                    originalValue = System.Threading.Interlocked.CompareExchange(ref versionProductUpdating, newValue, saveHandler);
                 }
-                while (versionDelegate2 != versionDelegate);
+                while (originalValue != saveHandler);
             }
             remove
             {
-                Item.VersionDelegate versionDelegate;
-                Item.VersionDelegate versionDelegate2 = versionProductUpdating;
+                Item.VersionDelegate saveHandler;
+                Item.VersionDelegate originalValue = versionProductUpdating;
                 do
                 {
-                    versionDelegate = versionDelegate2;
-                    Item.VersionDelegate value2 = (Item.VersionDelegate)Delegate.Remove(versionDelegate, value);
-                    versionDelegate2 = System.Threading.Interlocked.CompareExchange(ref versionProductUpdating, value2, versionDelegate);
+                    saveHandler = originalValue;
+                    Item.VersionDelegate newValue = (Item.VersionDelegate)Delegate.Remove(saveHandler, value);
+                    originalValue = System.Threading.Interlocked.CompareExchange(ref versionProductUpdating, newValue, saveHandler);
                 }
-                while (versionDelegate2 != versionDelegate);
+                while (originalValue != saveHandler);
             }
         }
 
