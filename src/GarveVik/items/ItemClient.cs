@@ -160,7 +160,7 @@ namespace GarveVik.items
         private bool faulted;
 
         /// <summary>
-        /// Step 5: Create an event for each call back that needs to be raised
+        /// Create an event for each call back that needs to be raised
         /// </summary>
         private ClientDelegateManager itemsAdded = new ClientDelegateManager();
         private ClientDelegateManager itemsUpdated = new ClientDelegateManager();
@@ -187,7 +187,7 @@ namespace GarveVik.items
         protected static object lockkey = new object();
 
         /// <summary>
-        /// Step 7: Create a new instance of the client
+        /// Create a new instance of the client
         /// It needs to be a singlton, because you don't want to create a new client every time we want to access the service
         /// You want to processes the data in the callbacks, i.e. want to use a continuous subscription to the service instead of polling it
         /// </summary>
@@ -223,7 +223,7 @@ namespace GarveVik.items
         #region Initialize proxy
 
         /// <summary>
-        /// Step 9: Create and initialize the client proxy, and the call back client
+        /// Create and initialize the client proxy, and the call back client
         /// We subscribe to the service and it connects to the service using a named pipe
         /// If the connection fails (the service fault has faulted) then we have to re-initialize the proxy
         /// </summary>
@@ -241,9 +241,9 @@ namespace GarveVik.items
                         _InitializeProxy();
                         success = true;
                     }
-                    catch (Exception asasa)
+                    catch (Exception e)
                     {
-                        Log4NetHelper.LogInstance.Warn("Service could not be initialized", asasa);
+                        Log4NetHelper.LogInstance.Warn("Service could not be initialized", e);
                         retries++;
                         Thread.Sleep(1000);
                     }
@@ -352,7 +352,7 @@ namespace GarveVik.items
         #region Notification receivers
 
         /// <summary>
-        /// Step 12: Add the receiver method
+        /// Add the receiver method
         /// This is how the code inside of the client receives the callback
         /// BeginInvoke to make call it on a separate thread of execution
         /// </summary>
@@ -441,7 +441,7 @@ namespace GarveVik.items
         #region Notifications
 
         /// <summary>
-        /// Step 13: Create an event to allow subscribers to register to this local event
+        /// Create an event to allow subscribers to register to this local event
         /// So this is how expose the callback event
         /// </summary>
         public event ItemCallbackClient.delItemChanged OnItemAdded
@@ -552,7 +552,7 @@ namespace GarveVik.items
 
 
         /// <summary>
-        /// Step 14: Add a service method that you want to be able to call from your client
+        /// Add a service method that you want to be able to call from your client
         /// Don't call the proxy directly, go through the property for consistency so that re-trys and re-connections and timeouts are handled consistently
         /// </summary>
 
