@@ -12,7 +12,7 @@ namespace GarveVik.packageinfo
         /// </summary>
         public delegate void delReceivedError(string uniqueID, string error);
 
-        public delegate void delReceivedInfo2(string uniqueID, byte[] information);
+        public delegate void delReceivedInfoBytes(string uniqueID, byte[] information);
 
         public delegate void delReceivedInfo(string uniqueID, Object data, int length);
 
@@ -26,7 +26,7 @@ namespace GarveVik.packageinfo
 
         public void ReceivedInfo(string uniqueID, byte[] information)
         {
-            delReceivedInfo2 method = new delReceivedInfo2(
+            delReceivedInfoBytes method = new delReceivedInfoBytes(
                 PackageInfoClient.Instance._ReceivedInfo);
             method.BeginInvoke(uniqueID, information, null, null);
         }

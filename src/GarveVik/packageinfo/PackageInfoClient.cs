@@ -46,7 +46,7 @@ namespace GarveVik.packageinfo
 
         /// <summary>
         /// One subscriber list per event. receivedInfos is the only one built with constructor
-        /// arguments, and its dispatch runs through PackageReceivedInfoDelegateManager.
+        /// arguments, and its dispatch runs through PackageReceivedInfoDelegateRunner.
         /// </summary>
         private ClientDelegateManager receivedErrors = new ClientDelegateManager();
         private ClientDelegateManager receivedInfos = new ClientDelegateManager(60,100);
@@ -306,7 +306,7 @@ namespace GarveVik.packageinfo
             // information must not be null, because its Length is read for the log.
             Logger.DebugFormat("_ReceivedInfo, uniqueID: {0}, length: {1}:{2}", 
                 uniqueID, information.Length, ProxyUtil.GetCallingApp());
-            this.receivedInfos.ExecuteT<PackageReceivedInfoDelegateManager>(uniqueID, information);
+            this.receivedInfos.ExecuteT<PackageReceivedInfoDelegateRunner>(uniqueID, information);
         }
 
         internal void _ReceivedError(string uniqueID, string error)

@@ -10,7 +10,7 @@ using GarveVik.commons;
 
 namespace GarveVik.packageinfo
 {
-    class PackageReceivedInfoDelegateManager : DelegateRunner
+    class PackageReceivedInfoDelegateRunner : DelegateRunner
     {
         private ILog _Logger;
         private static object lockNotifications = new object();
