@@ -22,7 +22,7 @@ namespace GarveVik
 			string value = Process.GetCurrentProcess().MainModule.FileName;
 			// Keeps the text after the last backslash, so dir\app.exe gives app.exe; a path with
 			// no backslash is returned whole.
-			int i = value.LastIndexOf(System.Char.Parse("\\"));
+			int i = value.LastIndexOf('\\');
 			if (i >= 0)
 				value = value.Substring(i + 1);
 			return value;
@@ -54,8 +54,7 @@ namespace GarveVik
 
 		public static EndpointAddress getEndPointAddress(string address)
 		{
-			EndpointAddress _EndPoint = new EndpointAddress(address);
-			return _EndPoint;
+			return new EndpointAddress(address);
 		}
 
 	}

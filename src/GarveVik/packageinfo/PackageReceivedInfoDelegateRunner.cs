@@ -40,8 +40,6 @@ namespace GarveVik.packageinfo
 
                 IntPtr buffer = System.Runtime.InteropServices.Marshal.AllocHGlobal(bytes.Length);
 
-                void* pointer = buffer.ToPointer();
-
                 System.IO.UnmanagedMemoryStream ustream = new System.IO.UnmanagedMemoryStream(
                     (byte*)buffer.ToPointer(),
                     bytes.Length,

@@ -622,7 +622,7 @@ namespace QuanoNia.Client
 
             #region Date Objects
 
-            switch ((int)type) 
+            switch (type) 
             {
 
                 case uniqueIDType:

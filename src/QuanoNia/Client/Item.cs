@@ -39,8 +39,7 @@ namespace QuanoNia.Client
             {
                 foreach (QuanoNiaCommon.datacontracts.subscriptions.Strategy version in item.Versions)
                 {
-                    Version versionTemp = new Version(version);
-                    versions.Add(versionTemp);
+                    versions.Add(new Version(version));
                 }
                 Vector.VVersions = versions.ToArray();
             }

@@ -404,14 +404,13 @@ namespace QuanoNia.Client
 
         private Status getStatusOfStatus(QuanoNiaCommon.datacontracts.subscriptions.Status item)
         {
-            Status st = new Status()
+            return new Status()
             {
                 Type = item.ID,
                 Time = item.DisplayTime,
                 Label = item.Label,
                 Content = item.Content
             };
-            return st;
         }
 
         /// <summary>
@@ -462,8 +461,7 @@ namespace QuanoNia.Client
             get
             {
                 var items = ItemClient.Instance.getCurrentItems();
-                var r = getItems(items);
-                return r;
+                return getItems(items);
             }
         }
 
@@ -475,8 +473,7 @@ namespace QuanoNia.Client
                 var items = new List<QuanoNia.Client.Item>();
                 foreach (var item in vItems)
                 {
-                    var i = new QuanoNia.Client.Item(item);
-                    items.Add(i);
+                    items.Add(new QuanoNia.Client.Item(item));
                 }
                 eItems.VItems = items.ToArray();
             }

@@ -70,8 +70,7 @@ namespace QuanoNia.Client
 
             foreach (var comp in servVersion.Components)
             {
-                var c= new Component(comp);
-                m_Components.Add(c);
+                m_Components.Add(new Component(comp));
             }
 
         }
