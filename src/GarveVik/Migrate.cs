@@ -3,12 +3,10 @@ using System.ComponentModel;
 
 
 using System.Windows.Forms;
-using System.Runtime.InteropServices;
 
 
 namespace GarveVik
 {
-    [StructLayout(LayoutKind.Auto, CharSet = CharSet.Unicode)]
     public class Migrate : Form
     {
         System.ComponentModel.IContainer components;

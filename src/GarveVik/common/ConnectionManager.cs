@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Runtime.InteropServices;
 using System.Threading;
 using com.quadaro.commons;
 using log4net;
@@ -13,7 +12,6 @@ namespace GarveVik.common
     /// <summary>
     /// Manages the connection to the QuadaRo App.
     /// </summary>
-    [StructLayout(LayoutKind.Auto, CharSet = CharSet.Unicode)]
     public class ConnectionManager
     {
         #region Private Fields

@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Runtime.InteropServices;
 using System.Threading;
 using com.quadaro.commons;
 using QuadaRoNetworkLibrary;
 
 namespace GarveVik.commons
 {
-    [StructLayout(LayoutKind.Auto, CharSet = CharSet.Unicode)]
     public class ClientDelegateManager
     {
         /// <summary>
@@ -111,7 +109,6 @@ namespace GarveVik.commons
         }
     }
 
-    [StructLayout(LayoutKind.Auto, CharSet = CharSet.Unicode)]
     public class DelegateRunner
     {
         public ClientDelegateManager delegateManager;

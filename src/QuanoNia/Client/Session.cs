@@ -16,7 +16,6 @@ namespace QuanoNia.Client
     /// class Session.
     /// QuadaRo Agent SDK session instance.
     /// </summary>
-    [StructLayout(LayoutKind.Auto, CharSet = CharSet.Unicode)]
     [ComSourceInterfaces(typeof(ISessionEvents))]
     public class Session : ISession
     {

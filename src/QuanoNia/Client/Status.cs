@@ -1,11 +1,9 @@
-using System.Runtime.InteropServices;
 using StrategyNetworkProxy.proxies.reasonstatusservice;
 using QuanoNia.COM;
 
 
 namespace QuanoNia.Client
 {
-    [StructLayout(LayoutKind.Auto, CharSet = CharSet.Unicode)]
     public class Status:ReasonStatus, IStatus
     {
         public int ID

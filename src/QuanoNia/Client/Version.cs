@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Runtime.InteropServices;
 using QuanoNia.COM;
 using QuanoNiaCommon.datacontracts.subscriptions;
 
 namespace QuanoNia.Client
 {
-    [StructLayout(LayoutKind.Auto, CharSet = CharSet.Unicode)]
     public class Version: IVersion, IVector
     {
         #region Properties

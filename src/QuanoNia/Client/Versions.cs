@@ -1,9 +1,7 @@
-using System.Runtime.InteropServices;
 using QuanoNia.COM;
 
 namespace QuanoNia.Client
 {
-    [StructLayout(LayoutKind.Auto, CharSet = CharSet.Unicode)]
     public class Versions: IVector
     {
         Version[] m_VVersions;
